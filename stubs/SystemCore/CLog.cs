@@ -97,10 +97,6 @@ namespace SystemCore
 
         private static void Write(Level level, string format, Exception e, object[] args)
         {
-            if (!CLog.log.Logger.IsEnabledFor(level))
-            {
-                return;
-            }
             string message = args == null || args.Length == 0 ? format : string.Format(format, args);
             CLog.log.Logger.Log(typeof(CLog), level, message, e);
         }
