@@ -197,8 +197,8 @@ namespace GarvaRo
             {
                 this.ChannelRadioBox_CheckedChanged(this.tftpRadioBox, null);
             }
-            // TftpMediumTypeRadioBox_CheckedChanged is not wired to any control event, so this
-            // call is the only place where the SPI column and the address header are first set up.
+            // The medium radios run TftpMediumTypeRadioBox_CheckedChanged only in TFTP mode, so this
+            // call sets up the SPI column and the address header first.
             this.TftpMediumTypeRadioBox_CheckedChanged(this.emmcBox.Checked ? this.emmcBox :
                 this.nandFlashBox.Checked ? this.nandFlashBox : this.norFlashBox, null);
             // The project list is loaded last. Earlier handlers may call LoadProjectFiles while
@@ -1054,7 +1054,7 @@ namespace GarvaRo
             // project's SDL file.
             if (this.tftpRadioBox.Checked)
             {
-                this.SaveLastTftpMediumType(sender as RadioButton);
+                this.TftpMediumTypeRadioBox_CheckedChanged(sender, e);
             }
             else
             {
@@ -2288,8 +2288,8 @@ namespace GarvaRo
             {
                 return;
             }
-            // Colours are chosen by exact match on the level text. " 消息 " includes its spaces, and
-            // any other level keeps the default colour.
+            // Colours are chosen by exact match on the level text. Any other level keeps the default
+            // colour.
             var level = this.uiLogGridView.Rows[e.RowIndex].Cells[this.columnLevel.Name].Value.ToString();
             switch (level)
             {
@@ -2302,7 +2302,7 @@ namespace GarvaRo
                 case "提示":
                     e.CellStyle.ForeColor = Color.Green;
                     break;
-                case " 消息 ":
+                case "消息":
                     e.CellStyle.ForeColor = Color.Blue;
                     break;
             }

@@ -36,7 +36,7 @@ namespace GarvaRo
                 int copyCount = info.spl_image_flag != 0 ? 1 + info.spl_copys : 1;
                 int copyPages = info.spl_image_flag != 0 ? (pageCount + info.block_page - 1) / info.block_page * info.block_page : pageCount;
                 byte[] page = new byte[info.page_size + info.oob_size];
-                string imageName = Path.Combine(CFile.GetFullPath(targetPath), Path.GetFileName(fileName) + ".nand");
+                string imageName = Path.Combine(CFile.GetFullPath(targetPath), Path.GetFileName(CFile.GetFullPath(fileName)) + ".nand");
                 using (FileStream image = new FileStream(imageName, FileMode.Create, FileAccess.Write))
                 {
                     for (int copy = 0; copy < copyCount; ++copy)
