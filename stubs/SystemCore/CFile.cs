@@ -12,7 +12,7 @@ namespace SystemCore
             string path = name.Replace('\\', Path.DirectorySeparatorChar);
             if (name.StartsWith(@"\"))
             {
-                path = AppDomain.CurrentDomain.BaseDirectory + path.Substring(1);
+                path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path.Substring(1));
             }
             return Path.GetFullPath(path);
         }
