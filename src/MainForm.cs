@@ -1187,11 +1187,11 @@ namespace GarvaRo
             this.nandFlashBox.Visible = isNand;
             this.emmcBox.Visible = isNand;
             this.sdioBox.Visible = isNand&&!(this.tftpRadioBox.Checked);
-            // Switching to TFTP stores the channel and brings back the last TFTP medium. The UART
-            // and USB medium comes from the project's SDL entry.
+            // Every switch stores the channel. Switching to TFTP also brings back the last TFTP
+            // medium; the UART and USB medium comes from the project's SDL entry.
+            this.SaveLastDownloadType();
             if (this.tftpRadioBox.Checked)
             {
-                this.SaveLastDownloadType();
                 this.LoadLastTftpMediumType();
             }
             this.SetFileColumnVisible();

@@ -14,10 +14,11 @@ namespace GarvaRo.Tests
     {
         private readonly Process socat;
 
-        public Board(string mode, string store, string fail = "")
+        // A port name under /dev/ttyUSB puts the board in the window's port list.
+        public Board(string mode, string store, string fail = "", string portName = null)
         {
             string board = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/board/board.py"));
-            this.PortName = Path.Combine(Path.GetTempPath(), "garvaro-tty-" + Guid.NewGuid().ToString("N"));
+            this.PortName = portName ?? Path.Combine(Path.GetTempPath(), "garvaro-tty-" + Guid.NewGuid().ToString("N"));
             this.Store = store;
             string command = string.Format("exec python3 {0} {1} {2} 2>>{2}.log", board, mode, store);
             var start = new ProcessStartInfo("socat", string.Format("pty,raw,echo=0,link={0} \"SYSTEM:{1},pty,raw,echo=0\"", this.PortName, command)) { UseShellExecute = false };
@@ -71,6 +72,7 @@ namespace GarvaRo.Tests
                 this.socat.Kill();
             }
             this.socat.WaitForExit();
+            File.Delete(this.PortName);
         }
 
         // Starts downloading the project's selected files through a DownloadClient on this board's port.

@@ -13,7 +13,7 @@ namespace GarvaRo.Tests
             Directory.CreateDirectory(this.Folder);
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Directory.Delete(this.Folder, true);
         }
