@@ -22,32 +22,6 @@ namespace GarvaRo.Tests
             base.Dispose();
         }
 
-        // Runs a job of the window and closes each box or dialog it opens with answer, as its
-        // button would; returns "caption: text" of each.
-        private static List<string> Run(Action job, DialogResult answer = DialogResult.OK, Action<Form> edit = null)
-        {
-            var boxes = new List<string>();
-            using (var timer = new Timer { Interval = 100 })
-            {
-                timer.Tick += (sender, e) =>
-                {
-                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(form => form.Modal).ToList())
-                    {
-                        FieldInfo text = box.GetType().GetField("msgbox_text", Private);
-                        boxes.Add(box.Text + ": " + (text == null ? string.Empty : text.GetValue(box)));
-                        if (edit != null)
-                        {
-                            edit(box);
-                        }
-                        box.DialogResult = answer;
-                    }
-                };
-                timer.Start();
-                job();
-            }
-            return boxes;
-        }
-
         private static MainForm Open()
         {
             var form = new MainForm();
