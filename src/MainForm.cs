@@ -730,10 +730,11 @@ namespace GarvaRo
                 // is not reached for TFTP with more than one port.
                 client.IsUart = this.uartSerialPortRadioBox.Checked;
                 // A port that fails to open is disposed at once and the method stops there.
-                // Clients opened before it stay in downloadClientList.
+                // Clients opened before it are closed as well.
                 if (!client.Open(port.Name))
                 {
                     client.Dispose();
+                    this.CloseDownload();
                     this.serialPortGridView.Focus();
                     CMessageBox.ShowErrorBox(this, "打开串口 “" + port.Name + "” 失败。", "错误");
                     return false;
@@ -787,7 +788,7 @@ namespace GarvaRo
         /// <returns>下载是否进行中</returns>
         private bool IsDownloading()
         {
-            return this.downloadClientList.Select(client => client.Downloading).Count() > 0;
+            return this.downloadClientList.Any(client => client.Downloading);
         }
 
         /// <summary>
@@ -796,8 +797,7 @@ namespace GarvaRo
         /// <returns>下载是否已成功</returns>
         private bool IsDownloadSuccess()
         {
-            // All() is true for an empty list. That is the case after EndDownloadStatus has
-            // cleared the clients.
+            // All() is true for an empty list, as after EndDownloadStatus has cleared the clients.
             return this.downloadClientList.All(client => client.IsSuccess);
         }
 
@@ -2132,7 +2132,10 @@ namespace GarvaRo
                 this.StartDownloadStatus();
                
                 // 开始下载
-                this.StartDownload(projectInfo);
+                if (!this.StartDownload(projectInfo))
+                {
+                    this.EndDownloadStatus(this.progressBar.Minimum);
+                }
             }
         }
 
@@ -2332,16 +2335,19 @@ namespace GarvaRo
                     }
                     else if (!this.syncMessageFinished)
                     {
+                        // The outcome is read before EndDownloadStatus clears the clients.
+                        bool fail = this.IsDownloadFail();
+                        bool cancel = this.IsDownloadCancel();
+                        // Names of the failed clients are joined with "，" for the message.
+                        string clients =  this.downloadClientList.FindAll(client => client.IsFail).Select(client => client.Name).ToArray().Join("，");
                         // On any other outcome the bar goes back to its minimum.
                         this.EndDownloadStatus(this.progressBar.Minimum);
-                        if (this.IsDownloadFail())
+                        if (fail)
                         {
                             CMessageBox.ShowErrorBox(this, message.IsNullOrEmpty() ? "下载失败。" : message, "错误");
                         }
-                        else if (!this.IsDownloadCancel())
+                        else if (!cancel)
                         {
-                            // Names of the failed clients are joined with "，" for the message.
-                            string clients =  this.downloadClientList.FindAll(client => client.IsFail).Select(client => client.Name).ToArray().Join("，");
                             CMessageBox.ShowErrorBox(this, message.IsNullOrEmpty() ? "“"+clients+ "”下载失败。" : message, "错误");
                         }
                     }

@@ -667,6 +667,9 @@ namespace GarvaRo
                     if (++tryCount >= Settings.HandshakeTryCount)
                     {
                         UiLog("错误", "握手失败：不能发送握手信号。");
+                        // The reader thread is stopped before the next stage starts its own.
+                        handshaking = false;
+                        OnStopDownload();
                         return DownloadResult.NotReady;
                     }
                 }
@@ -781,7 +784,7 @@ namespace GarvaRo
                 // Keeps only the first line of the exception message. If no line break is found,
                 // or it is at position 0, the whole message is kept.
                 int nPos = e.Message.IndexOf("\r\n");
-                nPos = nPos > 0 ? nPos + 1 : e.Message.Length;
+                nPos = nPos > 0 ? nPos : e.Message.Length;
                 UiLog("错误", "修改本地波特率失败：波特率" + e.Message.Substring(0, nPos));
                 result = false;
             }
@@ -1047,6 +1050,7 @@ namespace GarvaRo
 
             // 获取 SDL 文件列表
             DownloadResult resultSdl = DownloadResult.Fail;
+            DownloadResult resultImg = DownloadResult.Fail;
             uint mediumSdl = 0;
             // SDL is attempted unless PDL failed outright, so a NotReady handshake in the PDL
             // stage still lets the SDL stage run.
@@ -1070,11 +1074,12 @@ namespace GarvaRo
                 files = allFiles.FindAll(fileInfo => !fileInfo.IsPdl && !fileInfo.IsSdl);
 
                 // 下载其他文件
-                DownloadFiles("IMG", mediumSdl, files);
+                resultImg = DownloadFiles("IMG", mediumSdl, files);
             }
 
             // 校验下载结果
-            bool result = resultPdl == DownloadResult.Success || resultSdl == DownloadResult.Success || resultSdl == DownloadResult.Success;
+            // The IMG stage runs last and must succeed, after a PDL or SDL stage that did.
+            bool result = (resultPdl == DownloadResult.Success || resultSdl == DownloadResult.Success) && resultImg == DownloadResult.Success;
             return new CValueMessage<bool>()
             {
                 Value = result,

@@ -50,6 +50,8 @@ namespace GarvaRo {
             this.Cancel();
             this.DisposeFileStream();
             this.DisposeTftpServer();
+            this.Dispose("ConnectionEvent", ref this.connectionEvent);
+            this.Dispose("TransferFinishedEvent", ref this.transferFinishedEvent);
         }
 
         void Dispose<TDispose>(string name, ref TDispose disposable) where TDispose : IDisposable {
@@ -89,6 +91,8 @@ namespace GarvaRo {
             this.onAddDownloadedProgress = onAddDownloadedProgress;
             this.downloadProgress = downloadProgress;
             downloadFileName = fileName;
+            // A connection signalled by Cancel or a stray request before this file is dropped.
+            this.connectionEvent.Reset();
 
             this.startedDownload = true;
             this.finishedDownload = false;
@@ -136,8 +140,8 @@ namespace GarvaRo {
 
             try {
                 CLog.Info("Wait for download TFTP file {0}.", downloadFileName);
-                // Waits with no timeout. Only the finished or error callbacks, a name mismatch, or
-                // Cancel release this wait.
+                // Waits with no timeout. Only the finished or error callbacks, a name mismatch, a
+                // file that cannot be opened, or Cancel release this wait.
                 transferFinishedEvent.WaitOne();
 
                 this.startedDownload = false;
@@ -191,6 +195,7 @@ namespace GarvaRo {
                 tftpTransfer.Start(this.fileStream);
             }
             catch (Exception exp) {
+                FinishDownload(false);
                 CLog.Error("Download TFTP file {0} failed.", exp, downloadFileName);
             }
         }
@@ -209,8 +214,8 @@ namespace GarvaRo {
                 onAddDownloadedProgress((uint)((int)downloadProgress * (percentBytes - lastPercentBytes)) / 100);
 
                 CLog.Info("Transferred: {0}% = {1} / {2}.", percentBytes, tftpProgress.TransferredBytes, tftpProgress.TotalBytes);
+                lastPercentBytes = percentBytes;
             }
-            lastPercentBytes = percentBytes;
         }
 
         void OnDownloadFinshed(ITftpTransfer tftpTransfer) {

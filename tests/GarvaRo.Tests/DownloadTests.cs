@@ -94,6 +94,7 @@ namespace GarvaRo.Tests
             using (Download download = board.Start(project).WaitFinished())
             {
                 Assert.True(download.Client.IsSuccess, download.ToString());
+                Assert.Equal(10000, download.Client.Progress);
                 byte[][] inputs = this.Inputs(project);
                 byte[][] stored = board.StoredFiles;
                 Assert.Equal(string.Join(" ", storedLengths), string.Join(" ", stored.Select(data => data.Length)));
@@ -145,6 +146,12 @@ namespace GarvaRo.Tests
                 Assert.True(download.Client.IsFail, download.ToString());
                 Assert.Contains("错误 下载“" + Path.Combine(this.Folder, "pdl.bin") + "”失败。", download.Log);
             }
+            using (var board = new Board("uart", this.Folder + "/board3", "complete"))
+            using (Download download = board.Start(this.UartProject()).WaitFinished())
+            {
+                Assert.True(download.Client.IsFail, download.ToString());
+                Assert.Equal("不支持的 flash 类型。", download.EndMessage);
+            }
             TftpNandProjectInfo project = TftpProject(new TftpNandProjectInfo(),
                 new TftpNandFileInfo { Selected = true, FullFileName = this.WriteImage("nand.img", 1000), StartAddress = "0x82000000", Address = "0x0" });
             using (var board = new Board("uboot", this.Folder + "/board2", "nand write"))
@@ -152,6 +159,19 @@ namespace GarvaRo.Tests
             {
                 Assert.True(download.Client.IsFail, download.ToString());
                 Assert.Equal("写 NAND Flash 数据失败。", download.EndMessage);
+            }
+        }
+
+        [Fact]
+        public void AnImageThatCannotBeOpenedFailsTheTftpDownload()
+        {
+            TftpNorProjectInfo project = TftpProject(new TftpNorProjectInfo(),
+                new TftpNorFileInfo { Selected = true, FullFileName = this.WriteImage("nor.img", 1000), StartAddress = "0x82000000", Address = "0x0" });
+            using (new FileStream(project.Files[0].FullFileName, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            using (var board = new Board("uboot", this.Folder + "/board"))
+            using (Download download = board.Start(project).WaitFinished(10))
+            {
+                Assert.True(download.Client.IsFail, download.ToString());
             }
         }
 

@@ -5,6 +5,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using GarvaRo.Properties;
 using Xunit;
@@ -63,6 +64,7 @@ namespace GarvaRo.Tests
             {
                 Run(() => Find<RadioButton>(form, "tftpRadioBox").Checked = true);
                 Run(() => Find<RadioButton>(form, "nandFlashBox").Checked = true);
+                Assert.Equal("TFTP NAND 示例项目", Find<ComboBox>(form, "projectNamesBox").Text);
                 Run(() => Find<RadioButton>(form, "uartSerialPortRadioBox").Checked = true);
             }
             Settings.Default.Reload();
@@ -136,6 +138,53 @@ namespace GarvaRo.Tests
                     var checkedPorts = Find<DataGridView>(form, "serialPortGridView").Rows.Cast<DataGridViewRow>()
                         .Where(row => (bool)row.Cells["columnPortSelected"].Value).Select(row => row.Cells["columnPortName"].Value);
                     Assert.Equal(ports, checkedPorts);
+                }
+            }
+        }
+
+        // Presses 下载 and waits until the window is out of the downloading state; returns the boxes shown.
+        private static List<string> Download(MainForm form)
+        {
+            return Run(() =>
+            {
+                Find<Button>(form, "downloadBox").PerformClick();
+                for (int i = 0; i < 600 && !Find<Button>(form, "settingBox").Enabled; i++)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(100);
+                }
+            });
+        }
+
+        [Fact]
+        public void DownloadsToSeveralPortsNamesThoseThatFailAndReleasesThoseOpened()
+        {
+            string name = "/dev/ttyUSB-garvaro-" + Guid.NewGuid().ToString("N");
+            using (var good = new Board("uart", this.Folder + "/good", portName: name + "-1"))
+            using (var failing = new Board("uart", this.Folder + "/failing", "continue", name + "-2"))
+            {
+                Settings.Default.LastSerialPortNames = good.PortName + "|" + failing.PortName;
+                using (MainForm form = Open())
+                {
+                    this.LoadConfig(form);
+                    Assert.Equal(new[] { "错误: “" + failing.PortName + "”下载失败。" }, Download(form));
+                }
+
+                // A file that is not a terminal is listed as a port but does not open.
+                File.WriteAllBytes(name + "-3", new byte[0]);
+                try
+                {
+                    Settings.Default.LastSerialPortNames = good.PortName + "|" + name + "-3";
+                    using (MainForm form = Open())
+                    {
+                        this.LoadConfig(form);
+                        Assert.Equal(new[] { "错误: 打开串口 “" + name + "-3” 失败。" }, Download(form));
+                        Assert.True(good.Released);
+                    }
+                }
+                finally
+                {
+                    File.Delete(name + "-3");
                 }
             }
         }
