@@ -797,7 +797,8 @@ namespace GarvaRo
         /// <returns>下载是否已成功</returns>
         private bool IsDownloadSuccess()
         {
-            // All() is true for an empty list, as after EndDownloadStatus has cleared the clients.
+            // All() is true for an empty list. That is the case after EndDownloadStatus has
+            // cleared the clients.
             return this.downloadClientList.All(client => client.IsSuccess);
         }
 
