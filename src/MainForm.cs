@@ -1001,7 +1001,7 @@ namespace GarvaRo
             return GetHexLength(8);
         }
 
-        private void GetMaxInputLength()
+        private void SetMaxInputLength()
         {
             // This only limits typing in the grid editors. For UART, Control_KeyPress applies a
             // per-file limit as well.
@@ -1313,7 +1313,7 @@ namespace GarvaRo
 
             // The start address length depends on the selected project, so the limits are
             // refreshed after each selection.
-            this.GetMaxInputLength();
+            this.SetMaxInputLength();
         }
         #endregion
 
@@ -1487,7 +1487,7 @@ namespace GarvaRo
             // 清空日志和进度
             this.ClearUiLogAndProgress();
             // 设置起始地址和地址的输入长度
-            this.GetMaxInputLength();
+            this.SetMaxInputLength();
             return true;
         }
 

@@ -23,7 +23,7 @@ namespace GarvaRo
                 settings.ReadWriteTimeout,
                 GetParity(),
                 settings.DataBits,
-                GetDataBits(),
+                GetStopBits(),
                 GetHandshake());
         }
 
@@ -53,7 +53,7 @@ namespace GarvaRo
         }
 
         // 获取停止位
-        private static StopBits GetDataBits()
+        private static StopBits GetStopBits()
         {
             switch (settings.StopBits)
             {
