@@ -66,7 +66,7 @@ namespace GarvaRo
         /// restoring the medium radios during a load does not write a medium back into the SDL file
         /// entry.
         /// </summary>
-        private bool projectloading;
+        private bool projectLoading;
 
         private System.ComponentModel.IContainer components;
         private Button settingBox;
@@ -389,7 +389,7 @@ namespace GarvaRo
         {
             // Skipped during a project load: the radios may still show the previous project's
             // medium until LoadSdlMediumType runs.
-            if (projectloading)
+            if (projectLoading)
             {
                 return;
             }
@@ -871,13 +871,13 @@ namespace GarvaRo
                 return false;
             }
             // 保存
-            var settings1 = new CSettings();
-            settings1.LoadSettings(typeof(Settings));
-            settings1.SetValue("BoardIPAddress", this.boardIPAddressBox.Text);
-            settings1.SetValue("BoardSubnetMask", this.boardSubnetMaskBox.Text);
-            settings1.SetValue("BoardGateway", this.boardGatewayBox.Text);
-            settings1.SetValue("BoardMacAddress", this.boardMacAddressBox.Text);
-            settings1.SaveSettings();
+            var appSettings = new CSettings();
+            appSettings.LoadSettings(typeof(Settings));
+            appSettings.SetValue("BoardIPAddress", this.boardIPAddressBox.Text);
+            appSettings.SetValue("BoardSubnetMask", this.boardSubnetMaskBox.Text);
+            appSettings.SetValue("BoardGateway", this.boardGatewayBox.Text);
+            appSettings.SetValue("BoardMacAddress", this.boardMacAddressBox.Text);
+            appSettings.SaveSettings();
             settings.Reload();
             return true;
         }
@@ -1132,11 +1132,11 @@ namespace GarvaRo
                 // 设置背景色
                 TFileInfo fileInfo = projectInfo.Files[i];
 
-                UartFileInfo uartfileinfo = fileInfo as UartFileInfo;
+                UartFileInfo uartFileInfo = fileInfo as UartFileInfo;
                 DataGridViewCell cell = this.fileGridView.Rows[i].Cells[this.columnSelected.Name];
                 // The select check box of PDL and SDL rows is locked and shown grey. Whether those
                 // rows are selected is left to AdjustSelected.
-                if (uartfileinfo != null && uartfileinfo.IsPdlOrSdl)
+                if (uartFileInfo != null && uartFileInfo.IsPdlOrSdl)
                 {                   
                     cell.Style.BackColor = Color.Gainsboro;
                     cell.ReadOnly = true;
@@ -1218,9 +1218,9 @@ namespace GarvaRo
             // Validation calls EndFileRowEdit, which calls SaveSdlMediumType. The flag stops the
             // radios, which still show the previous project, from overwriting this project's SDL
             // medium. Any validation warnings are shown when the project is selected.
-            projectloading = true;
+            projectLoading = true;
             this.CheckDownloadFiles(projectInfo, true);
-            projectloading = false;
+            projectLoading = false;
         }
 
         private UartProjectInfo GetUartProjectInfo()
@@ -1463,7 +1463,7 @@ namespace GarvaRo
                 this.projectNamesBox.Items.AddRange(projectNames.ToArray());
             }
             this.valueChanging = false;
-            this.projectloading = true;
+            this.projectLoading = true;
             // The saved name is matched without regard to case. Setting the index raises
             // SelectedIndexChanged, which binds the project's files.
             this.projectNamesBox.SelectedIndex = projectNames.FindIndex(name => name.ToLower() == projectName.ToLower());
@@ -1480,7 +1480,7 @@ namespace GarvaRo
                     this.BindFileListDataSource<BaseFileInfo>(null);
                 }
             }            
-            this.projectloading = false;
+            this.projectLoading = false;
             // Must run after the selection, because the make-image button also needs SelectedIndex
             // to be 0 or more.
             this.SetMakeNandBoxEnabled(projectNames.Count > 0);
