@@ -146,7 +146,7 @@ namespace GarvaRo
             this.InitializeAddFileRowBox();
             this.SetFileColumnVisible();
             this.progressBar.Minimum = 0;
-            this.progressBar.Maximum = 10000;
+            this.progressBar.Maximum = BaseProtocol.MaxProgress;
             // Called once by hand so the progress bar gets its width before the first real resize.
             this.MainForm_SizeChanged(null, null);
             // 初始化串口列表
@@ -975,7 +975,7 @@ namespace GarvaRo
                 {
                     byteCount = this.GetUartProjectInfo().StartAddressLength;
                 }
-                else if (this.norFlashBox.Checked && this.projectList.TftpNorProjects.Count() > 0)
+                else if (this.norFlashBox.Checked && this.projectList.TftpNorProjects.Count > 0)
                 {
                     byteCount = this.GetTftpNorProjectInfo().StartAddressLength;
                 }
@@ -1295,17 +1295,17 @@ namespace GarvaRo
                 // restored.
                 this.LoadSdlMediumType(uartProjectInfo);
             }
-            else if (this.norFlashBox.Checked && this.projectList.TftpNorProjects.Count() > 0)
+            else if (this.norFlashBox.Checked && this.projectList.TftpNorProjects.Count > 0)
             {
                 // TFTP NOR Flash
                 this.SelectProject(this.GetTftpNorProjectInfo());
             }
-            else if (this.nandFlashBox.Checked && this.projectList.TftpNandProjects.Count() > 0)
+            else if (this.nandFlashBox.Checked && this.projectList.TftpNandProjects.Count > 0)
             {
                 // TFTP NAND FLASH
                 this.SelectProject(this.GetTftpNandProjectInfo());
             }
-            else if (this.emmcBox.Checked && this.projectList.TftpEmmcProjects.Count() > 0)
+            else if (this.emmcBox.Checked && this.projectList.TftpEmmcProjects.Count > 0)
             {
                 //TFTP EMMC FLASH
                 this.SelectProject(this.GetTftpEmmcProjectInfo());
@@ -1847,10 +1847,7 @@ namespace GarvaRo
             catch (Exception exception)
             {
                 // Errors reading the timestamp go only to the log. The grid keeps working.
-                CLog.Error("Get last write time failed for file: {0}.", exception, new object[]
-                {
-                    fileName
-                });
+                CLog.Error("Get last write time failed for file: {0}.", exception, fileName);
             }
         }
 
@@ -2073,7 +2070,7 @@ namespace GarvaRo
             // 同步消息完成
             this.syncMessageFinished = true;
             // 显示进度
-            this.SetProgress(progress); ;
+            this.SetProgress(progress);
             // 图像
             this.downloadBox.Image = Resources.Download;
             this.toolTipBox.SetToolTip(this.downloadBox, "开始下载数据");

@@ -110,7 +110,7 @@ namespace GarvaRo
                 {
                     success += "\r\n    " + filename;
                 }
-                else if ((result != -1))
+                else if (result != -1)
                 {
                     SystemWin.CMessageBox.ShowWarningBox(this, "OOB Size 参数配置错误，请重新配置。", "警告");
                     return;

@@ -65,8 +65,8 @@ namespace GarvaRo
         {
             // Clamp the configured buffer size to 32..32768 bytes; a setting of 0 becomes 32 and
             // 100000 becomes 32768.
-            uint maxSerialPortBufferLength = Math.Max((uint)32, Settings.SerialPortMaxBufferLength);
-            maxSerialPortBufferLength = Math.Min(maxSerialPortBufferLength, (uint)32768);
+            uint maxSerialPortBufferLength = Math.Max(32, Settings.SerialPortMaxBufferLength);
+            maxSerialPortBufferLength = Math.Min(maxSerialPortBufferLength, 32768);
             sourceRequestBuffer = new WorkBuffer(maxSerialPortBufferLength);
             // Escaping can turn every request byte into two, so the escaped buffer is twice the
             // raw size.

@@ -200,7 +200,7 @@ namespace GarvaRo {
         }
 
         bool DownloadSetAddress(string requestName, string command, string address) {
-            return this.DownloadProcessBool(requestName, string.Format(command, TftpProtocol<TFileInfo>.GetValidAddress(address)), StartUbootProgress);
+            return this.DownloadProcessBool(requestName, string.Format(command, GetValidAddress(address)), StartUbootProgress);
         }
         bool DownloadSetPCIPAddress(string pcIPAddress) {
             return this.DownloadSetAddress("SetPCIPAddress", RequestSetPCIPAddress, pcIPAddress);
